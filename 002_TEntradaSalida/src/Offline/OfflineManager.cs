@@ -234,7 +234,7 @@ namespace TEntradaSalida.Offline
             }
 
             nLegajoID = Convert.ToInt32(legajo["nLegajoID"]);
-            sLegajoID = legajo["sLegajoID"] != null ? legajo["sLegajoID"].ToString() : "";
+            sLegajoID = legajo["sNumeroLegajo"] != null ? legajo["sNumeroLegajo"].ToString() : "";
             sLegajoNombre = legajo["sLegajoNombre"].ToString();
 
             Acceso.uAreu.HuellaLog.Write("OFFLINE QR: encontrado legajo=" + sLegajoNombre + " id=" + nLegajoID);
