@@ -110,6 +110,15 @@ namespace Tests
         }
 
         [Fact]
+        public void TerminalSucursalComesFromTheCache()
+        {
+            OfflineCache.RefreshAll();
+
+            Assert.Equal(1, OfflineCache.GetSucursalByTerminal(1));
+            Assert.Equal(0, OfflineCache.GetSucursalByTerminal(9));
+        }
+
+        [Fact]
         public void LegajoAndPinOffline()
         {
             OfflineCache.RefreshAll();

@@ -582,6 +582,27 @@ namespace TEntradaSalida.Offline
             }
         }
 
+        /// <summary>
+        /// Sucursal de una terminal según la cache. Una terminal que no está en la cache da 0.
+        /// </summary>
+        internal static int GetSucursalByTerminal(int nTerminalID)
+        {
+            lock (_lock)
+            {
+                using (var conn = new SQLiteConnection(ConnectionString))
+                {
+                    conn.Open();
+                    using (var cmd = new SQLiteCommand(
+                        "SELECT nSucursalID FROM Terminales WHERE nTerminalID = @id", conn))
+                    {
+                        cmd.Parameters.AddWithValue("@id", nTerminalID);
+                        // No row reads as null, which Convert turns into 0.
+                        return Convert.ToInt32(cmd.ExecuteScalar());
+                    }
+                }
+            }
+        }
+
         internal static DateTime? GetLastRefresh()
         {
             lock (_lock)

@@ -15,5 +15,38 @@ namespace TEntradaSalida.Properties
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
+        public int EmpresaID
+        {
+            get
+            {
+                return ((int)(this["EmpresaID"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
+        public int TerminalID
+        {
+            get
+            {
+                return ((int)(this["TerminalID"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool ModoEmergencia
+        {
+            get
+            {
+                return ((bool)(this["ModoEmergencia"]));
+            }
+        }
     }
 }
