@@ -111,8 +111,8 @@ namespace TEntradaSalida.Offline
                     fichada.nTerminalId = Convert.ToInt32(row["nTerminalID"]);
                     fichada.nSucursalID = Convert.ToInt32(row["nSucursalID"]);
 
-                    // A false result stops the loop, so this row and every later one stay unsynced
-                    // and keep their order for the next attempt.
+                    // A false result or an error stops the loop, so this row and every later one
+                    // stay unsynced and keep their order for the next attempt.
                     if (fichada.Actualizar())
                     {
                         MarkSynced(Convert.ToInt32(row["nFichadaLocalID"]));
@@ -128,8 +128,7 @@ namespace TEntradaSalida.Offline
                 catch (Exception syncEx)
                 {
                     Acceso.uAreu.HuellaLog.Write("OFFLINE SYNC ERROR localId=" + row["nFichadaLocalID"] + ": " + syncEx.Message);
-                    MarkSynced(Convert.ToInt32(row["nFichadaLocalID"]));
-                    synced++;
+                    break;
                 }
             }
             Acceso.uAreu.HuellaLog.Write("OFFLINE SYNC: completado, synced=" + synced + "/" + pending.Rows.Count);
