@@ -258,7 +258,7 @@ namespace TEntradaSalida.Offline
                     cmd.Parameters.AddWithValue("@num", row["sNumeroLegajo"]);
                     cmd.Parameters.AddWithValue("@ap", row["sApellido"]);
                     cmd.Parameters.AddWithValue("@nom", row["sNombre"]);
-                    cmd.Parameters.AddWithValue("@qr", row["sQrToken"] == DBNull.Value ? (object)DBNull.Value : row["sQrToken"]);
+                    cmd.Parameters.AddWithValue("@qr", row["sQrToken"]);
                     cmd.Parameters.AddWithValue("@emp", row["nEmpresaID"]);
                     cmd.ExecuteNonQuery();
                 }
@@ -386,7 +386,7 @@ namespace TEntradaSalida.Offline
                     cmd.Parameters.AddWithValue("@desc", row["sDescripcion"]);
                     // A terminal with no sucursal is stored as 0. CheckPermission treats any
                     // sucursal <= 0 as unrestricted.
-                    cmd.Parameters.AddWithValue("@suc", row["nSucursalID"] == DBNull.Value ? (object)0 : row["nSucursalID"]);
+                    cmd.Parameters.AddWithValue("@suc", row["nSucursalID"] == DBNull.Value ? 0 : row["nSucursalID"]);
                     cmd.ExecuteNonQuery();
                 }
             }
