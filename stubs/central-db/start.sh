@@ -4,7 +4,7 @@
 # default the terminal's) and loads schema.sql into them. Installing PostgreSQL is .ci/run's job.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
-config=${1:-$here/../../002_TEntradaSalida/App.config}
+config=${1:-$here/../../TEntradaSalida/App.config}
 cs=$(grep -o 'name="SQLServer"[^>]*' "$config")
 get() { grep -o "$1=[^;\"]*" <<<"$cs" | cut -d= -f2; }
 host=$(get Host) db=$(get Database) user=$(get Username) pass=$(get Password)
